@@ -50,5 +50,12 @@ namespace ArduinoPic
         {
             Assert.ThrowsAny<IOException>(() => new BurnManager(port + "x", "16F628A"));
         }
+
+        [Fact]
+        public void ProgrammerThatDoesNotAnswerTimesOut()
+        {
+            Process.Start("kill", "-STOP " + programmer.Id).WaitForExit();
+            Assert.Throws<TimeoutException>(() => new BurnManager(port, "16F628A").Burn(words));
+        }
     }
 }
