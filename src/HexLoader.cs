@@ -35,9 +35,10 @@ namespace ArduinoPic {
                         // Records whose word address is past 8192 are skipped instead of growing
                         // the list.
                         if (addr > 8192) continue;
-                        // Pads up to eight words past the record start with 0x3FFF, the erased
-                        // value, so gaps between records read as blank memory.
-                        while (binValues.Count < addr + 8) {
+                        // Pads up to eight words past the record start, or to its end when it
+                        // holds more, with 0x3FFF, the erased value, so gaps between records read
+                        // as blank memory.
+                        while (binValues.Count < addr + Math.Max(8, (sum + 1) / 2)) {
                             binValues.Add(0x3fff);
                         }
 
