@@ -9,6 +9,7 @@ namespace ArduinoPic {
 			List<uint> binValues = new List<uint>();
             StreamReader sr = new StreamReader(path);
             String line = sr.ReadToEnd();
+            sr.Close();
 
 
             // Split hex file into lines
