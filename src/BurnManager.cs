@@ -38,73 +38,95 @@ namespace ArduinoPic
                 binValues.Add(0x3FFF);
             }
             
-            _serialPort.Write("s");
-            WaitForACK();
-
-            BulkEraseMemory();
-            BeginEraseProgramming();
-
-            // Each block loads eight words, stepping the address between them, and then runs one
-            // programming cycle for all eight.
-            for (int i = 0; i < binValues.Count; i += 8)
-            {
-                LoadDataForProgramMemory(binValues[i]);
-
-                for (int j = 1; j < 8; j++)
-                {
-                    IncrementAddress();
-                    LoadDataForProgramMemory(binValues[i + j]);
-                }
-                BeginProgrammingOnlyCycle();
-                EndOfProgramming();
-                // Steps past the eighth word so the next block starts at the following address.
-                IncrementAddress();
-            }
-            
             try
             {
-                _serialPort.Close();
+                _serialPort.Write("s");
+                WaitForACK();
+
+                BulkEraseMemory();
+                BeginEraseProgramming();
+
+                // Each block loads eight words, stepping the address between them, and then runs one
+                // programming cycle for all eight.
+                for (int i = 0; i < binValues.Count; i += 8)
+                {
+                    LoadDataForProgramMemory(binValues[i]);
+
+                    for (int j = 1; j < 8; j++)
+                    {
+                        IncrementAddress();
+                        LoadDataForProgramMemory(binValues[i + j]);
+                    }
+                    BeginProgrammingOnlyCycle();
+                    EndOfProgramming();
+                    // Steps past the eighth word so the next block starts at the following address.
+                    IncrementAddress();
+                }
             }
-            catch (Exception) { }
+            finally
+            {
+                try
+                {
+                    _serialPort.Close();
+                }
+                catch (Exception) { }
+            }
         }
 
         /// <summary>
         /// Programs one word per cycle, so it needs no padding to a block size.
         /// </summary>
         public void Burn(List<uint> binValues) {
-            _serialPort.Write("s");
-            WaitForACK();
-
-            BulkEraseMemory();
-            BeginEraseProgramming();
-            for (int i = 0; i < binValues.Count; i++)
-            {
-                LoadDataForProgramMemory(binValues[i]);
-                BeginProgrammingOnlyCycle();
-                EndOfProgramming();
-                IncrementAddress();
-            }
             try
             {
-                _serialPort.Close();
+                _serialPort.Write("s");
+                WaitForACK();
+
+                BulkEraseMemory();
+                BeginEraseProgramming();
+                for (int i = 0; i < binValues.Count; i++)
+                {
+                    LoadDataForProgramMemory(binValues[i]);
+                    BeginProgrammingOnlyCycle();
+                    EndOfProgramming();
+                    IncrementAddress();
+                }
             }
-            catch(Exception){}
+            finally
+            {
+                try
+                {
+                    _serialPort.Close();
+                }
+                catch(Exception){}
+            }
         }
 
         public List<uint> Read() {
 
             List<uint> ret = new List<uint>();
-            _serialPort.Write("s");
-            WaitForACK();
+            try
+            {
+                _serialPort.Write("s");
+                WaitForACK();
 
-            // Only the first 50 words are read back.
-            int ks = 50;
-            for (int i = 0; i < ks; i++) {
-                String temp = new String(ReadDataFromProgramMemory());
-                // The programmer answers with 14 characters of '0' and '1', most significant bit
-                // first, matching the 14-bit word.
-                ret.Add((uint)Convert.ToUInt32(temp, 2));
-                this.IncrementAddress();
+                // Only the first 50 words are read back.
+                int ks = 50;
+                for (int i = 0; i < ks; i++) {
+                    String temp = new String(ReadDataFromProgramMemory());
+                    // The programmer answers with 14 characters of '0' and '1', most significant bit
+                    // first, matching the 14-bit word.
+                    ret.Add((uint)Convert.ToUInt32(temp, 2));
+                    this.IncrementAddress();
+                }
+            }
+            finally
+            {
+                try
+                {
+                    _serialPort.Close();
+                }
+                catch(Exception){}
             }
             return ret;
         }
