@@ -8,12 +8,11 @@ namespace ArduinoPic {
 		public List<uint> LoadHex(String path) {
 			List<uint> binValues = new List<uint>();
             StreamReader sr = new StreamReader(path);
-            String line = sr.ReadToEnd();
+            String hexString = sr.ReadToEnd();
             sr.Close();
 
 
             // Split hex file into lines
-            string hexString = line;
             String[] separators = { "\n" };
 
 
@@ -25,12 +24,12 @@ namespace ArduinoPic {
                     if (hex[0] != ':') {
                         throw new Exception("Error in hex file : missing colon");
                     }
-                    int sum = Int32.Parse("" + hex[1] + hex[2], System.Globalization.NumberStyles.HexNumber);
+                    int byteCount = Int32.Parse("" + hex[1] + hex[2], System.Globalization.NumberStyles.HexNumber);
                     // Hex file addresses count bytes, and each program word takes two bytes, so
                     // halving gives a word index; byte address 0x0010 becomes word 8.
                     int addr = (Int32.Parse("" + hex[3] + hex[4] + hex[5] + hex[6], System.Globalization.NumberStyles.HexNumber) / 2);
                     int recordType = Int32.Parse("" + hex[7] + hex[8], System.Globalization.NumberStyles.HexNumber);
-                    String tmps;
+                    String wordHex;
 
                     if (recordType == 0) {	//data record, so parse it
                         // Records whose word address is past 8192 are skipped instead of growing
@@ -39,15 +38,15 @@ namespace ArduinoPic {
                         // Pads up to eight words past the record start, or to its end when it
                         // holds more, with 0x3FFF, the erased value, so gaps between records read
                         // as blank memory.
-                        while (binValues.Count < addr + Math.Max(8, (sum + 1) / 2)) {
+                        while (binValues.Count < addr + Math.Max(8, (byteCount + 1) / 2)) {
                             binValues.Add(0x3fff);
                         }
 
                         for (int j = 9; j < hex.Length - 3; j += 4) {
                             // Each word is stored low byte first, so the two byte pairs are
                             // swapped; "FF3F" becomes "3FFF".
-                            tmps = hex[j + 2] + "" + hex[j + 3] + hex[j] + hex[j + 1];
-                            binValues[addr + ((j - 9) / 4)] = uint.Parse(tmps, System.Globalization.NumberStyles.HexNumber);
+                            wordHex = hex[j + 2] + "" + hex[j + 3] + hex[j] + hex[j + 1];
+                            binValues[addr + ((j - 9) / 4)] = uint.Parse(wordHex, System.Globalization.NumberStyles.HexNumber);
                         }
                     }
                 }
