@@ -111,12 +111,12 @@ namespace ArduinoPic
                 WaitForACK();
 
                 // Only the first 50 words are read back.
-                int ks = 50;
-                for (int i = 0; i < ks; i++) {
-                    String temp = new String(ReadDataFromProgramMemory());
+                int wordCount = 50;
+                for (int i = 0; i < wordCount; i++) {
+                    String bits = new String(ReadDataFromProgramMemory());
                     // The programmer answers with 14 characters of '0' and '1', most significant bit
                     // first, matching the 14-bit word.
-                    ret.Add((uint)Convert.ToUInt32(temp, 2));
+                    ret.Add(Convert.ToUInt32(bits, 2));
                     this.IncrementAddress();
                 }
             }
